@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UIVolume : MonoBehaviour {
+
+    public Slider mVolumeSlider;
+
+    void Update() {
+
+        AudioListener.volume = mVolumeSlider.value;
+
+    }
+}
