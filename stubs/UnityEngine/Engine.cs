@@ -165,12 +165,12 @@ namespace UnityEngine
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
             GameObject clone = CloneObject(original, null, map);
             clone.name = original.name + "(Clone)";
-            clone.transform.position = position;
-            clone.transform.rotation = rotation;
             foreach (KeyValuePair<Object, Object> pair in map.ToList())
             {
                 if (pair.Key is Component) CopyFields(pair.Key, pair.Value, map);
             }
+            clone.transform.position = position;
+            clone.transform.rotation = rotation;
             if (beforeAwake != null) beforeAwake(clone);
             if (clone.activeInHierarchy) AwakeAll(new[] { clone });
             return clone;
