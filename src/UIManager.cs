@@ -535,6 +535,7 @@ public class UIManager : MonoBehaviour
 
         SetServerSize();
         SetGameType();
+        SetBotLevel();
         SetBotSize();
         SetPickupSize();
         SetDeathTime();
