@@ -15,6 +15,8 @@ using UnityEngine.UI;
 public static class Program
 {
     static BlockingCollection<string> commands = new BlockingCollection<string>();
+    static string waitText, pressed;
+    static float waitEnd;
 
     public static void Main(string[] args)
     {
@@ -29,13 +31,24 @@ public static class Program
             commands.Add("quit");
         }) { IsBackground = true }.Start();
 
-        while (!Engine.quit)
-        {
-            string line;
-            if (commands.TryTake(out line)) Run(line.Trim());
-            if (!Engine.quit) Engine.Step();
-        }
+        Engine.input = TypedInput;
+        while (!Engine.quit) Engine.Step();
         Engine.Shutdown();
+    }
+
+    /// <summary>At the start of each frame, as the player reads its input devices: a typed command, unless one is
+    /// still waiting.</summary>
+    static void TypedInput()
+    {
+        if (pressed != null) Input.Set(pressed, 0f);
+        pressed = null;
+        string line;
+        if (waitText == null && commands.TryTake(out line)) Run(line.Trim());
+        if (waitText == null) return;
+        bool found = waitText.Length > 0 && Screen().Contains(waitText);
+        if (!found && Time.time < waitEnd) return;
+        if (waitText.Length > 0) Console.WriteLine((found ? "found: " : "timed out: ") + waitText);
+        waitText = null;
     }
 
     static void Run(string line)
@@ -67,8 +80,7 @@ public static class Program
                 break;
             case "press":
                 Input.Set(words[1], 1f);
-                Engine.Step();
-                Input.Set(words[1], 0f);
+                pressed = words[1];
                 break;
             case "hold":
             case "release":
@@ -79,8 +91,8 @@ public static class Program
                 if (moved != null) moved.position = new Vector3(float.Parse(words[2]), float.Parse(words[3]), float.Parse(words[4]));
                 break;
             case "wait":
-                float until = Time.time + float.Parse(words[1]);
-                while (Time.time < until && !Engine.quit) Engine.Step();
+                waitText = string.Empty;
+                waitEnd = Time.time + float.Parse(words[1]);
                 break;
             case "waitfor":
                 float seconds = 10f, limit;
@@ -89,9 +101,8 @@ public static class Program
                     seconds = limit;
                     rest = rest.Substring(0, rest.LastIndexOf(' ')).Trim();
                 }
-                float end = Time.time + seconds;
-                while (!Screen().Contains(rest) && Time.time < end && !Engine.quit) Engine.Step();
-                Console.WriteLine(Screen().Contains(rest) ? "found: " + rest : "timed out: " + rest);
+                waitText = rest;
+                waitEnd = Time.time + seconds;
                 break;
             case "show":
                 Console.Write(Screen());
@@ -153,10 +164,18 @@ public static class Program
             line = t.name + ": " + plain + (plain != text.text ? "   " + text.text : "")
                 + (text.color.Equals(Color.black) ? "" : "   (" + ColorName(text.color) + ")");
         }
-        else if (mesh != null && mesh.enabled) line = t.name + " at " + t.position;
+        else if ((mesh != null && mesh.enabled) || t.GetComponent<Camera>() != null) line = t.name + " at " + t.position + Path(t);
         else if (t.childCount > 0 || depth == 0) line = t.name;
         if (line != null) s.AppendLine(new string(' ', depth * 2) + line);
         foreach (Transform child in t) Show(child, s, depth + 1);
+    }
+
+    /// <summary>The drawn part of a line renderer (its points not all in one place), as where it ends.</summary>
+    static string Path(Transform t)
+    {
+        LineRenderer path = t.GetComponent<LineRenderer>();
+        if (path == null || !path.enabled || path.positions.Length < 2 || path.positions.All(p => p == path.positions[0])) return "";
+        return ", path to " + path.positions[path.positions.Length - 1];
     }
 
     static string ColorName(Color c)

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Xunit;
 
@@ -50,10 +51,10 @@ public sealed class GameProcess : IDisposable
         process.StandardInput.Flush();
     }
 
-    /// <summary>Runs frames until the screen shows the text; fails if it does not.</summary>
-    public void WaitFor(string text, float seconds = 10)
+    /// <summary>Runs frames until the screen shows the text (right after the given commands); fails if it does not.</summary>
+    public void WaitFor(string text, float seconds = 10, params string[] after)
     {
-        Send("waitfor " + text + " " + seconds);
+        Send(after.Append("waitfor " + text + " " + seconds).ToArray());
         string result = ReadUntil(l => l == "found: " + text || l == "timed out: " + text, seconds + 30);
         Assert.True(result == "found: " + text, "timed out waiting for '" + text + "'\n" + (process.HasExited ? Log.ToString() : Show()));
     }

@@ -22,6 +22,8 @@ namespace UnityEngine
 
         public static bool quit;
         public static bool paced = true;
+        /// <summary>The host's input devices, read at the start of each frame.</summary>
+        public static Action input;
 
         /// <summary>Adds a level; its index is its order. The builder lays out the level's objects.</summary>
         public static void AddLevel(string name, Action build) { levels.Add(new KeyValuePair<string, Action>(name, build)); }
@@ -62,6 +64,7 @@ namespace UnityEngine
             }
             Time.frameCount++;
             Time.time += Time.deltaTime;
+            if (input != null) input();
             Input.NextFrame();
             Network.PollMessages();
             Physics.Simulate();
