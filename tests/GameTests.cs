@@ -138,8 +138,8 @@ public class GameTests
             g.WaitFor("path to");
             s = g.Show();
             Vector3 camera = At(s, "Main Camera at") - p, path = At(s, "path to") - p;
-            Assert.True(camera.x < -85 && Mathf.Abs(camera.z) < 15, camera.ToString());
-            Assert.True(path.x > 80 && Mathf.Abs(path.z) < 15, path.ToString());
+            Assert.True(camera.x < -85 && System.Math.Abs(camera.z) < 15, camera.ToString());
+            Assert.True(path.x > 80 && System.Math.Abs(path.z) < 15, path.ToString());
             g.Send("axis Charge 0", "axis Zoom 1", "wait 0.5", "axis Zoom 0");
             camera = At(g.Show(), "Main Camera at") - p;
             Assert.True(camera.x > -31 && camera.x < -29, camera.ToString());
@@ -383,7 +383,7 @@ public class GameTests
             int near = (spawn - points[0]).magnitude < (spawn - points[1]).magnitude ? 0 : 1;
             used[near]++;
             Vector3 d = spawn - points[near];
-            Assert.All(new[] { d.x, d.y, d.z }, v => Assert.InRange(Mathf.Abs(v), 50f, 100f));
+            Assert.All(new[] { d.x, d.y, d.z }, v => Assert.InRange(System.Math.Abs(v), 50f, 100f));
         }
         Assert.All(used, n => Assert.True(n > 0));
         root.SetActive(false);
@@ -474,7 +474,7 @@ public class GameTests
                 Set(bot, "yRot", start);
                 Call(bot, "NewHeadingRoutine");
                 float y = (float)Field(typeof(AIBlimp), "yRot").GetValue(bot);
-                Assert.InRange(y, Mathf.Max(start - 30, 0), Mathf.Min(start + 30, 360));
+                Assert.InRange(y, System.Math.Max(start - 30, 0), System.Math.Min(start + 30, 360));
                 Assert.Equal(y, ((Vector3)Field(typeof(AIBlimp), "targetRotation").GetValue(bot)).y);
             }
         }

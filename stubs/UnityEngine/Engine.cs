@@ -337,7 +337,6 @@ namespace UnityEngine
         }
 
         public static float GetAxis(string name) { return Value(now, name); }
-        public static bool GetButton(string name) { return Value(now, name) != 0; }
         public static bool GetButtonDown(string name) { return Value(now, name) != 0 && Value(before, name) == 0; }
         public static bool GetButtonUp(string name) { return Value(now, name) == 0 && Value(before, name) != 0; }
     }
