@@ -37,6 +37,34 @@ public sealed class GameProcess : IDisposable
     /// <summary>A game, started at its start menu.</summary>
     public static GameProcess Game() { return new GameProcess("example", "Example", ""); }
 
+    /// <summary>A game that has confirmed this player name, at its start menu.</summary>
+    public static GameProcess Named(string name)
+    {
+        GameProcess game = Game();
+        game.Send("type NameInputField " + name, "click ConfirmNameButton");
+        return game;
+    }
+
+    /// <summary>A game hosting as the named player with these host settings, at its lobby.</summary>
+    public static GameProcess Host(string name, params string[] settings)
+    {
+        GameProcess game = Named(name);
+        game.Send("click HostButton");
+        game.Send(settings);
+        game.Send("click CreateServerButton");
+        game.WaitFor("level: Lobby");
+        return game;
+    }
+
+    /// <summary>A game that has joined 127.0.0.1 by IP as the named player, at the given level.</summary>
+    public static GameProcess Joined(string name, string level = "Lobby")
+    {
+        GameProcess game = Named(name);
+        game.Send("click DirectConnectionButton", "type IPInputField 127.0.0.1", "click ConfirmConnectButton");
+        game.WaitFor("level: " + level);
+        return game;
+    }
+
     /// <summary>The master server stand-in on the tests' port, once it listens.</summary>
     public static GameProcess MasterServer()
     {

@@ -12,20 +12,9 @@ public class GameTests
 {
     const string SpawnPoint = @"PlayerBlimp\(Clone\) at \(-?1000\.0, 600\.0, -?1000\.0\)";
 
-    /// <summary>A game hosting as the named player with these host settings, at its lobby.</summary>
-    static GameProcess Host(string name, params string[] settings)
-    {
-        GameProcess g = GameProcess.Game();
-        g.Send("type NameInputField " + name, "click ConfirmNameButton", "click HostButton");
-        g.Send(settings);
-        g.Send("click CreateServerButton");
-        g.WaitFor("level: Lobby");
-        return g;
-    }
-
     static GameProcess Play(string name, params string[] settings)
     {
-        GameProcess g = Host(name, settings);
+        GameProcess g = GameProcess.Host(name, settings);
         Start(g);
         return g;
     }
@@ -34,15 +23,6 @@ public class GameTests
     {
         host.Send("click StartButton");
         host.WaitFor("level: Game");
-    }
-
-    static GameProcess Join(string name, string level)
-    {
-        GameProcess g = GameProcess.Game();
-        g.Send("type NameInputField " + name, "click ConfirmNameButton", "click DirectConnectionButton",
-            "type IPInputField 127.0.0.1", "click ConfirmConnectButton");
-        g.WaitFor("level: " + level);
-        return g;
     }
 
     /// <summary>The place shown after the text, as in "Bot(Clone) at (1.0, 2.0, 3.0)".</summary>
@@ -177,8 +157,8 @@ public class GameTests
     [Fact]
     public void J19_CannonballsKillAnotherPlayerAndBothScoreboardsCountIt()
     {
-        using (GameProcess ann = Host("Ann", "set DeathTimeSlider 1"))
-        using (GameProcess bob = Join("Bob", "Lobby"))
+        using (GameProcess ann = GameProcess.Host("Ann", "set DeathTimeSlider 1"))
+        using (GameProcess bob = GameProcess.Joined("Bob"))
         {
             ann.WaitFor("NameText: Bob");
             Start(ann);
@@ -297,13 +277,13 @@ public class GameTests
     [Fact]
     public void J25_ALateJoinerGetsTheGameScoreboardAndNameTagsAndLeavingDropsIt()
     {
-        using (GameProcess ann = Host("Ann"))
-        using (GameProcess bob = Join("Bob", "Lobby"))
+        using (GameProcess ann = GameProcess.Host("Ann"))
+        using (GameProcess bob = GameProcess.Joined("Bob"))
         {
             ann.WaitFor("NameText: Bob");
             Start(ann);
             bob.WaitFor("level: Game");
-            using (GameProcess cid = Join("Cid", "Game"))
+            using (GameProcess cid = GameProcess.Joined("Cid", "Game"))
             {
                 cid.WaitFor("NameText: Ann");
                 cid.WaitFor("NameText: Bob");

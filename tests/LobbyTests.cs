@@ -10,31 +10,6 @@ public class LobbyTests
 {
     const string Entry = "GameNameIP: Ann's Game IP: 127.0.0.1:25565";
 
-    static GameProcess Named(string name)
-    {
-        GameProcess game = GameProcess.Game();
-        game.Send("type NameInputField " + name, "click ConfirmNameButton");
-        return game;
-    }
-
-    static GameProcess Host(params string[] settings)
-    {
-        GameProcess ann = Named("Ann");
-        ann.Send("click HostButton");
-        ann.Send(settings);
-        ann.Send("click CreateServerButton");
-        ann.WaitFor("level: Lobby");
-        return ann;
-    }
-
-    static GameProcess Joined(string name)
-    {
-        GameProcess game = Named(name);
-        game.Send("click DirectConnectionButton", "type IPInputField 127.0.0.1", "click ConfirmConnectButton");
-        game.WaitFor("level: Lobby");
-        return game;
-    }
-
     static void Refresh(GameProcess game, string text)
     {
         game.Send("click RefreshServersButton");
@@ -55,7 +30,7 @@ public class LobbyTests
     [Fact]
     public void J4_CreateServerRegistersTheDefaultNameAndListsTheHostInBold()
     {
-        using GameProcess master = GameProcess.MasterServer(), ann = Host(), bob = Named("Bob");
+        using GameProcess master = GameProcess.MasterServer(), ann = GameProcess.Host("Ann"), bob = GameProcess.Named("Bob");
         Assert.Contains("[StartButton]", Lists(ann, "Ann", "Ann"));
         Refresh(bob, Entry);
     }
@@ -63,14 +38,14 @@ public class LobbyTests
     [Fact]
     public void J5_ServerListShowsRegisteredServersAndStaysEmptyWithout()
     {
-        using GameProcess master = GameProcess.MasterServer(), bob = Named("Bob");
+        using GameProcess master = GameProcess.MasterServer(), bob = GameProcess.Named("Bob");
         bob.Send("click RefreshServersButton", "wait 2.5");
         Assert.Contains("RefreshingText: Refreshing", bob.Show());
         bob.Send("wait 0.7");
         string screen = bob.Show();
         Assert.DoesNotContain("RefreshingText", screen);
         Assert.DoesNotContain("ServerEntry", screen);
-        using GameProcess ann = Host("type ServerNameInputField Sky", "click ServerSizeButton", "click ServerSize4");
+        using GameProcess ann = GameProcess.Host("Ann", "type ServerNameInputField Sky", "click ServerSizeButton", "click ServerSize4");
         Refresh(bob, "GameNameIP: Sky IP: 127.0.0.1:25565");
         Assert.Contains("GameCapacity: 1/4   (green)", bob.Show());
     }
@@ -78,7 +53,7 @@ public class LobbyTests
     [Fact]
     public void J6_ClickingAnEntryJoinsAndBothLobbiesListBoth()
     {
-        using GameProcess master = GameProcess.MasterServer(), ann = Host(), bob = Named("Bob");
+        using GameProcess master = GameProcess.MasterServer(), ann = GameProcess.Host("Ann"), bob = GameProcess.Named("Bob");
         Refresh(bob, Entry);
         bob.Send("click ServerListPanel/0");
         bob.WaitFor("level: Lobby");
@@ -89,7 +64,7 @@ public class LobbyTests
     [Fact]
     public void J7_TypedIPJoinsAndATakenNameGetsANumber()
     {
-        using GameProcess master = GameProcess.MasterServer(), ann = Host(), bob = Joined("Bob"), bob2 = Joined("Bob");
+        using GameProcess master = GameProcess.MasterServer(), ann = GameProcess.Host("Ann"), bob = GameProcess.Joined("Bob"), bob2 = GameProcess.Joined("Bob");
         Lists(bob2, "Bob(2)", "Ann", "Bob", "Bob(2)");
         Lists(ann, "Ann", "Ann", "Bob", "Bob(2)");
     }
@@ -108,7 +83,7 @@ public class LobbyTests
     [Fact]
     public void J11_KickButtonsOnlyOnTheServerForOthersAndStartOnlyThere()
     {
-        using GameProcess master = GameProcess.MasterServer(), ann = Host(), bob = Joined("Bob");
+        using GameProcess master = GameProcess.MasterServer(), ann = GameProcess.Host("Ann"), bob = GameProcess.Joined("Bob");
         string screen = Lists(ann, "Ann", "Ann", "Bob");
         Assert.Matches(@"<b>Ann</b>\n *PingText: 0 ms   <color='lime'>0 ms</color>\n *PlayerRow\(Clone\)\n *NameText: Bob\n *PingText: \d+ ms   <color='lime'>\d+ ms</color>\n *\[KickButton\]\n *\[StartButton\]", screen);
         screen = Lists(bob, "Bob", "Ann", "Bob");
@@ -120,7 +95,7 @@ public class LobbyTests
     [Fact]
     public void J12_KickSendsOnlyThatClientBackToTheStartMenu()
     {
-        using GameProcess master = GameProcess.MasterServer(), ann = Host(), bob = Joined("Bob"), bob2 = Joined("Bob");
+        using GameProcess master = GameProcess.MasterServer(), ann = GameProcess.Host("Ann"), bob = GameProcess.Joined("Bob"), bob2 = GameProcess.Joined("Bob");
         ann.WaitFor("NameText: Bob(2)");
         ann.Send("click PlayerListPanel/2/KickButton");
         bob2.WaitFor("level: StartMenu");
@@ -131,7 +106,7 @@ public class LobbyTests
     [Fact]
     public void J13_ClientDisconnectLeavesTheListsAndServerDisconnectEndsAll()
     {
-        using GameProcess master = GameProcess.MasterServer(), ann = Host(), bob = Joined("Bob");
+        using GameProcess master = GameProcess.MasterServer(), ann = GameProcess.Host("Ann"), bob = GameProcess.Joined("Bob");
         bob.Send("click DisconnectButton");
         bob.WaitFor("PlayerNameText: Player Name: Bob");
         Lists(ann, "Ann", "Ann");
@@ -147,8 +122,8 @@ public class LobbyTests
     [Fact]
     public void J14_StartTakesEveryoneToTheGameWithTheHostsSettings()
     {
-        using GameProcess master = GameProcess.MasterServer(), bob = Named("Bob"),
-            ann = Host("set BotSizeSlider 2", "set PickupSizeSlider 3", "set DeathTimeSlider 2", "click AutoRespawnButton");
+        using GameProcess master = GameProcess.MasterServer(), bob = GameProcess.Named("Bob"),
+            ann = GameProcess.Host("Ann", "set BotSizeSlider 2", "set PickupSizeSlider 3", "set DeathTimeSlider 2", "click AutoRespawnButton");
         bob.Send("click DirectConnectionButton", "type IPInputField 127.0.0.1", "click ConfirmConnectButton");
         bob.WaitFor("level: Lobby");
         ann.WaitFor("NameText: Bob");
