@@ -130,7 +130,7 @@ namespace UnityEngine
         static readonly HashSet<int> sendingOff = new HashSet<int>();
         static TcpListener listener;
         static Peer srv;
-        static int me = -1, lastIndex, viewCounter, levelPrefix, testFrame = -1, testRun;
+        static int me = -1, lastIndex, viewCounter, testFrame = -1, testRun;
         static long nextPing;
         static volatile int testResult = -1;
         internal static int listenPort;
@@ -446,7 +446,8 @@ namespace UnityEngine
             if (enabled) sendingOff.Remove(group); else sendingOff.Add(group);
         }
 
-        public static void SetLevelPrefix(int prefix) => levelPrefix = prefix;
+        // View ids here are unique without a level prefix, so there is nothing to keep.
+        public static void SetLevelPrefix(int prefix) { }
 
         internal static void SendState()
         {
