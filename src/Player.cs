@@ -81,7 +81,7 @@ public class Player : MonoBehaviour
     {
         yield return new WaitForSeconds(GameManager.Instance.deathTime);
 
-        if(GameManager.Instance.autoRespawn)
+        if(GameManager.Instance.autoRespawn && this.mNetworkView.isMine)
         {
             this.mNetworkView.RPC("Respawn", RPCMode.All);
         }
@@ -104,17 +104,19 @@ public class Player : MonoBehaviour
     {
         mRespawnPosition = SpawnManager.Instance.Spawn();
         this.mIsAlive = true;
-        UIManager.Instance.SetRespawnButton(false);
-
-        Cursor.lockState = CursorLockMode.Locked;
-        Cursor.visible = false;
 
         if (this.mNetworkView.isMine)
         {
+            UIManager.Instance.SetRespawnButton(false);
+
+            Cursor.lockState = CursorLockMode.Locked;
+            Cursor.visible = false;
+
             //¸±ÀÌ ²¨Á®Àß °ì¾î...init
             this.mCurrentHealth = this.mStartingHealth;
             this.mHealthSlider.value = (float)this.mCurrentHealth;
             this.mNetworkView.RPC("SetHealthLabel", RPCMode.All, this.mCurrentHealth);
+            InputManager.Instance.SetEnablePlayerMovement(true);
         }
 
         transform.position = mRespawnPosition;
@@ -140,7 +142,6 @@ public class Player : MonoBehaviour
         }
 
         GetComponent<Collider>().enabled = true;
-        InputManager.Instance.SetEnablePlayerMovement(true);
     }
 
     [RPC]

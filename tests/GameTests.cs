@@ -164,6 +164,7 @@ public class GameTests
             Start(ann);
             bob.WaitFor("level: Game");
             ann.WaitFor("NameText: Bob");
+            for (int i = 0; i < 4; i++) bob.Send("move SpawnManager/" + i + " 0 600 0");
             Vector3 a = At(Blimp(ann.Show(), null), "PlayerBlimp(Clone) at"), target = a + new Vector3(0, -10, 100);
             bob.Send("move PlayerBlimp(Clone) " + target.x + " " + target.y + " " + target.z);
             ann.WaitFor("PlayerBlimp(Clone) at " + target);
@@ -181,6 +182,11 @@ public class GameTests
                 Assert.Equal("1/0/100", Row(s, "Ann"));
                 Assert.Equal("0/1/0", Row(s, "Bob"));
             }
+            // Auto respawn: Bob respawns once, on his own spawn point, and not again for each peer.
+            bob.WaitFor("HealthSlider: 100 of 0..100");
+            bob.Send("wait 0.5");
+            Vector3 respawned = At(Blimp(bob.Show(), null), "PlayerBlimp(Clone) at");
+            Assert.True(respawned == new Vector3(0, 600, 0), respawned.ToString());
         }
     }
 
@@ -218,6 +224,26 @@ public class GameTests
             Assert.Matches(SpawnPoint, s);
             Assert.Contains("cursor: Locked, hidden", s);
             Assert.DoesNotContain("[RespawnButton]", s);
+        }
+        // Both die by the bot's missiles; Bob's respawn leaves Ann waiting with her button and no controls.
+        using (GameProcess ann = GameProcess.Host("Ann", "set BotSizeSlider 1", "set DeathTimeSlider 1", "click AutoRespawnButton"))
+        using (GameProcess bob = GameProcess.Joined("Bob"))
+        {
+            ann.WaitFor("NameText: Bob");
+            Start(ann);
+            bob.WaitFor("level: Game");
+            bob.Send("move PlayerBlimp(Clone) 0 600 0");
+            ann.WaitFor("PlayerBlimp(Clone) at (0.0, 600.0, 0.0)");
+            KilledByBot(ann);
+            ann.WaitFor("[RespawnButton]");
+            bob.WaitFor("[RespawnButton]");
+            bob.Send("click RespawnButton");
+            ann.WaitFor("PlayerBlimp(Clone) at");
+            ann.Send("axis Charge 1", "wait 0.3", "axis Fire 1", "wait 0.3");
+            string s = ann.Show();
+            Assert.Contains("[RespawnButton]", s);
+            Assert.Contains("cursor: None, visible", s);
+            Assert.DoesNotContain("CannonBall(Clone)", s);
         }
     }
 
