@@ -34,9 +34,9 @@ public class SpawnManager : MonoBehaviour {
         {
             shuffledSpawnpoints[i] = i;
         }
-        for (int i = mSpawnPoints.Length - 1; i > 1; i--)
+        for (int i = mSpawnPoints.Length - 1; i > 0; i--)
         {
-            int rnd = Random.Range(0, mSpawnPoints.Length - 1);
+            int rnd = Random.Range(0, i + 1);
             int temp = shuffledSpawnpoints[i];
             shuffledSpawnpoints[i] = shuffledSpawnpoints[rnd];
             shuffledSpawnpoints[rnd] = temp;

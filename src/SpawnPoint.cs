@@ -1,5 +1,5 @@
 /*
- * Spawn point that reports its position and counts as open only when no collider at all lies
+ * Spawn point that reports its position and counts as open only when no player's collider lies
  * within the spawn manager's mSafeRadius.
  */
 using UnityEngine;
@@ -14,7 +14,7 @@ public class SpawnPoint : MonoBehaviour
     public bool SafeToSpawn()
     {
         Collider[] overlapping = Physics.OverlapSphere(this.gameObject.transform.position, SpawnManager.Instance.mSafeRadius);
-        if (overlapping.Length > 0)
+        if (System.Array.Exists(overlapping, collider => collider.CompareTag("Player")))
         {
             Debug.Log("Not safe to spawn");
             return false;

@@ -365,7 +365,7 @@ public class GameTests
     }
 
     [Fact]
-    public void SpawnTakesAFreePointElseGoes50To100OffARandomOneOnEachAxis()
+    public void SpawnTakesAPointFreeOfPlayersInAnyOrderElseGoes50To100OffARandomOneOnEachAxis()
     {
         GameObject root = new GameObject("SpawnTest");
         SpawnManager manager = root.AddComponent<SpawnManager>();
@@ -373,12 +373,17 @@ public class GameTests
         Vector3[] points = { new Vector3(1e5f, 1e5f, 1e5f), new Vector3(1e5f + 1000, 1e5f, 1e5f) };
         manager.mSpawnPoints = points.Select(p =>
         {
-            GameObject go = new GameObject("SpawnTestPoint");
+            GameObject go = new GameObject("SpawnTestPoint") { tag = "Player" };
             go.transform.SetParent(root.transform);
             go.transform.position = p;
             go.AddComponent<SphereCollider>().enabled = false;
             return go.AddComponent<SpawnPoint>();
         }).ToArray();
+        Assert.Equal(2, Enumerable.Range(0, 40).Select(i => manager.Spawn()).Distinct().Count());
+        GameObject wall = new GameObject("SpawnTestWall") { tag = "Wall" };
+        wall.transform.SetParent(root.transform);
+        wall.transform.position = points[1];
+        wall.AddComponent<BoxCollider>();
         manager.mSpawnPoints[0].GetComponent<SphereCollider>().enabled = true;
         for (int i = 0; i < 10; i++) Assert.True(manager.Spawn() == points[1]);
         manager.mSpawnPoints[1].GetComponent<SphereCollider>().enabled = true;
