@@ -1,6 +1,6 @@
 /*
- * Heals a player who touches the pickup, then hides it on every peer and shows it again at a
- * random spot after respawnTimer seconds.
+ * Heals a player who touches the pickup, then hides it on every peer and shows it again after
+ * respawnTimer seconds at a random spot that the owning peer picks.
  */
 using UnityEngine;
 using System.Collections;
@@ -44,8 +44,11 @@ public class HealthPickup : MonoBehaviour
     {
         yield return new WaitForSeconds(respawnTimer);
 
-        Vector3 respawnPosition = new Vector3(Random.Range(-1800, 1800), Random.Range(400, 1200), Random.Range(-1800f, 1800f));
-        transform.position = respawnPosition;
+        if (GetComponent<NetworkView>().isMine)
+        {
+            Vector3 respawnPosition = new Vector3(Random.Range(-1800, 1800), Random.Range(400, 1200), Random.Range(-1800f, 1800f));
+            transform.position = respawnPosition;
+        }
         
         GetComponentInChildren<MeshRenderer>().enabled = true;
         GetComponent<Collider>().enabled = true;

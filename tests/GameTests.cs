@@ -493,6 +493,27 @@ public class GameTests
     }
 
     [Fact]
+    public void APickupComesBackWhereItsOwnerPutsIt()
+    {
+        Engine.paced = false;
+        foreach (bool mine in new[] { true, false })
+        {
+            GameObject go = new GameObject("PickupTest");
+            NetworkView view = go.AddComponent<NetworkView>();
+            if (mine) Field(typeof(NetworkView), "ownerPlayer").SetValue(view, Network.player);
+            go.AddComponent<MeshRenderer>();
+            go.AddComponent<SphereCollider>().isTrigger = true;
+            HealthPickup pickup = go.AddComponent<HealthPickup>();
+            pickup.respawnTimer = 0.1f;
+            pickup.Die();
+            for (int i = 0; i < 10; i++) Engine.Step();
+            Assert.True(go.GetComponent<MeshRenderer>().enabled);
+            Assert.Equal(mine, go.transform.position != Vector3.zero);
+            go.SetActive(false);
+        }
+    }
+
+    [Fact]
     public void HealingStopsAt100AndPassesTheDeadBy()
     {
         GameObject ship = new GameObject("HealTest");
