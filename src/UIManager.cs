@@ -778,7 +778,13 @@ public class UIManager : MonoBehaviour
     /// </summary>
     public void SetBotSizeSlider()
     {
-        float value = Mathf.Clamp(float.Parse(botSizeSlider.GetComponentInChildren<InputField>().text), 0, botSizeSlider.maxValue);
+        float typed;
+        if (!float.TryParse(botSizeSlider.GetComponentInChildren<InputField>().text, out typed))
+        {
+            return;
+        }
+
+        float value = Mathf.Clamp(typed, 0, botSizeSlider.maxValue);
  
         botSizeSlider.GetComponentInChildren<InputField>().text = value.ToString();
         botSizeSlider.value = value;
@@ -797,7 +803,8 @@ public class UIManager : MonoBehaviour
     /// </summary>
     public void SetBotSize()
     {
-        if (botSizeSlider.value != float.Parse(botSizeSlider.GetComponentInChildren<InputField>().text))
+        float typed;
+        if (!float.TryParse(botSizeSlider.GetComponentInChildren<InputField>().text, out typed) || botSizeSlider.value != typed)
         {
             Debug.Log("bot size slider != input field text");
         }
@@ -818,7 +825,13 @@ public class UIManager : MonoBehaviour
     /// </summary>
     public void SetPickupSizeSlider()
     {
-        float value = Mathf.Clamp(float.Parse(pickupSizeSlider.GetComponentInChildren<InputField>().text), 0, pickupSizeSlider.maxValue);
+        float typed;
+        if (!float.TryParse(pickupSizeSlider.GetComponentInChildren<InputField>().text, out typed))
+        {
+            return;
+        }
+
+        float value = Mathf.Clamp(typed, 0, pickupSizeSlider.maxValue);
 
         pickupSizeSlider.GetComponentInChildren<InputField>().text = value.ToString();
         pickupSizeSlider.value = value;
@@ -837,7 +850,8 @@ public class UIManager : MonoBehaviour
     /// </summary>
     public void SetPickupSize()
     {
-        if (pickupSizeSlider.value != float.Parse(pickupSizeSlider.GetComponentInChildren<InputField>().text))
+        float typed;
+        if (!float.TryParse(pickupSizeSlider.GetComponentInChildren<InputField>().text, out typed) || pickupSizeSlider.value != typed)
         {
             Debug.Log("pickup size slider != input field text");
         }
@@ -850,7 +864,13 @@ public class UIManager : MonoBehaviour
     /// </summary>
     public void SetDeathTimeSlider()
     {
-        float value = Mathf.Clamp(float.Parse(deathTimeSlider.GetComponentInChildren<InputField>().text), 0, deathTimeSlider.maxValue);
+        float typed;
+        if (!float.TryParse(deathTimeSlider.GetComponentInChildren<InputField>().text, out typed))
+        {
+            return;
+        }
+
+        float value = Mathf.Clamp(typed, 0, deathTimeSlider.maxValue);
 
         deathTimeSlider.GetComponentInChildren<InputField>().text = value.ToString();
         deathTimeSlider.value = value;
@@ -869,7 +889,7 @@ public class UIManager : MonoBehaviour
     /// </summary>
     public void SetDeathTime()
     {
-        GameManager.Instance.deathTime = float.Parse(deathTimeSlider.GetComponentInChildren<InputField>().text);
+        GameManager.Instance.deathTime = deathTimeSlider.value;
     }
 
     /// <summary>

@@ -30,7 +30,9 @@ public class LobbyTests
     [Fact]
     public void J4_CreateServerRegistersTheDefaultNameAndListsTheHostInBold()
     {
-        using GameProcess master = GameProcess.MasterServer(), ann = GameProcess.Host("Ann"), bob = GameProcess.Named("Bob");
+        using GameProcess master = GameProcess.MasterServer(),
+            ann = GameProcess.Host("Ann", "type BotSizeSlider/InputField", "type PickupSizeSlider/InputField", "type DeathTimeSlider/InputField"),
+            bob = GameProcess.Named("Bob");
         Assert.Contains("[StartButton]", Lists(ann, "Ann", "Ann"));
         Refresh(bob, Entry);
     }
