@@ -49,8 +49,9 @@ public class AIBlimp : MonoBehaviour
         transform.eulerAngles = new Vector3(0, yRot, 0);
 
         direction = 1f;
-        // Only the server picks headings; clients get the ship's movement through networking.
-        if (Network.isServer)
+        // Only the server or an unconnected game picks headings; clients get the ship's movement
+        // through networking.
+        if (!Network.isClient)
         {
             StartCoroutine("NewHeading");
         }
@@ -63,7 +64,7 @@ public class AIBlimp : MonoBehaviour
         // Random Movement
 	    if (wander)
 	    {
-            transform.eulerAngles = Vector3.Slerp(transform.eulerAngles, targetRotation, Time.deltaTime * directionChangeInterval);
+            transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.Euler(targetRotation), Time.deltaTime * directionChangeInterval);
             rb.velocity = transform.forward * direction * speed;
         }
         
@@ -107,9 +108,9 @@ public class AIBlimp : MonoBehaviour
 	            }
 	        }
 	    }
-	    else
+	    else if (!isDead)
 	    {
-	        // Wandering resumes once no player is found or the ship is dead.
+	        // Wandering resumes once no player is found; a dead ship waits for Respawn.
 	        wander = true;
 	    }
     }
