@@ -34,8 +34,8 @@ public class CannonBall : MonoBehaviour
         // Non-owning peers ignore collisions, so each hit is applied once.
         if (this.mNetworkView.isMine)
         {
-            NetworkView otherNeworkView = other.gameObject.GetComponent<NetworkView>();
-            if (otherNeworkView != null && other.gameObject.CompareTag("Player"))
+            NetworkView otherNetworkView = other.gameObject.GetComponent<NetworkView>();
+            if (otherNetworkView != null && other.gameObject.CompareTag("Player"))
             {
                 Player player = other.gameObject.GetComponent<Player>();
                 if (player != null)
@@ -43,7 +43,7 @@ public class CannonBall : MonoBehaviour
                     player.GetComponent<NetworkView>().RPC("TakeDamage", RPCMode.All, this.mDamage, this.mOwner);
                 }
             }
-            else if (otherNeworkView != null && other.gameObject.CompareTag("AI"))
+            else if (otherNetworkView != null && other.gameObject.CompareTag("AI"))
             {
                 AIBlimp ai = other.gameObject.GetComponent<AIBlimp>();
                 if (ai != null)
