@@ -114,7 +114,7 @@ public class Player : MonoBehaviour
 
             //¸±ÀÌ ²¨Á®Àß °ì¾î...init
             this.mCurrentHealth = this.mStartingHealth;
-            this.mHealthSlider.value = (float)this.mCurrentHealth;
+            this.mHealthSlider.value = this.mCurrentHealth;
             this.mNetworkView.RPC("SetHealthLabel", RPCMode.All, this.mCurrentHealth);
             InputManager.Instance.SetEnablePlayerMovement(true);
         }
@@ -152,7 +152,7 @@ public class Player : MonoBehaviour
             return;
         }
         this.mCurrentHealth -= amount;
-        this.mHealthSlider.value = (float)this.mCurrentHealth;
+        this.mHealthSlider.value = this.mCurrentHealth;
         this.mNetworkView.RPC("SetHealthLabel", RPCMode.All, mCurrentHealth);
 
         if (this.mCurrentHealth <= 0)
@@ -184,7 +184,7 @@ public class Player : MonoBehaviour
 
         this.mCurrentHealth += amount;
         this.mCurrentHealth = Mathf.Clamp(this.mCurrentHealth, 0, this.mStartingHealth); //tell slider max vale out
-        this.mHealthSlider.value = (float)this.mCurrentHealth;
+        this.mHealthSlider.value = this.mCurrentHealth;
         this.mNetworkView.RPC("SetHealthLabel", RPCMode.All, this.mCurrentHealth);
     }
 
@@ -220,7 +220,7 @@ public class Player : MonoBehaviour
     [RPC]
     private void SetHealthLabel(int health)
     {
-        this.mHealthLabel.value = (float)health;
+        this.mHealthLabel.value = health;
     }
 
     /// <summary>

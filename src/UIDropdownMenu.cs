@@ -18,7 +18,7 @@ public class UIDropdownMenu : MonoBehaviour {
             for (int i = 0; i < Screen.resolutions.Length; i++) {
                 int anIndex = i;
 
-                GameObject newButton = Instantiate(buttonPrefab) as GameObject;
+                GameObject newButton = Instantiate(buttonPrefab);
                 newButton.GetComponentInChildren<Text>().text = ResToString(resolutions[i]);
                 newButton.GetComponent<Button>().onClick.AddListener(() => SetResolution(anIndex));
                 newButton.transform.SetParent(dropdownPanel.transform);
