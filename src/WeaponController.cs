@@ -108,7 +108,7 @@ public class WeaponController : MonoBehaviour
             }
 
             //spawn a smoke from a cannon and the cannon ball when we shoot
-            GameObject newShotSmoke = Network.Instantiate(mShotSmokePrefab, mCannonShotSpot.position, mCannonShotSpot.rotation, 0) as GameObject;
+            Network.Instantiate(mShotSmokePrefab, mCannonShotSpot.position, mCannonShotSpot.rotation, 0);
             GameObject newCannonBall = Network.Instantiate(mCannonBallPrefab, mCannonShotSpot.position, mCannonShotSpot.rotation, 0) as GameObject;
 
             //ignore the collision between the player and the cannon ball. not to collid each others..
