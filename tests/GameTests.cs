@@ -1,4 +1,4 @@
-// Jobs of the game level (J15-J26) as a user runs them, and the rules they rest on, in-process.
+// Jobs of the game level as a user runs them, and the rules they rest on, in-process.
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -74,7 +74,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J15_TheHostSpawnsAtASpawnPointWithItsBotsPickupsAndScoreboard()
+    public void TheHostSpawnsAtASpawnPointWithItsBotsPickupsAndScoreboard()
     {
         using (GameProcess g = Play("Ann", "set BotSizeSlider 2", "set PickupSizeSlider 2"))
         {
@@ -89,7 +89,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J16_AxesPushTurnAndLiftTheBlimpAndBoostSpendsFuelThatRefills()
+    public void AxesPushTurnAndLiftTheBlimpAndBoostSpendsFuelThatRefills()
     {
         using (GameProcess g = Play("Ann"))
         {
@@ -107,7 +107,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J17_LookTurnsTheCameraRigAndTheCannonAndZoomMovesTheCamera()
+    public void LookTurnsTheCameraRigAndTheCannonAndZoomMovesTheCamera()
     {
         using (GameProcess g = Play("Ann"))
         {
@@ -127,7 +127,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J18_ChargeDrawsThePathFireShootsAndTheCannonReloadsByItselfOrByKey()
+    public void ChargeDrawsThePathFireShootsAndTheCannonReloadsByItselfOrByKey()
     {
         using (GameProcess g = Play("Ann"))
         {
@@ -155,7 +155,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J19_CannonballsKillAnotherPlayerAndBothScoreboardsCountIt()
+    public void CannonballsKillAnotherPlayerAndBothScoreboardsCountIt()
     {
         using (GameProcess ann = GameProcess.Host("Ann", "set DeathTimeSlider 1"))
         using (GameProcess bob = GameProcess.Joined("Bob"))
@@ -191,7 +191,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J20_BotsShootTheHostDeadAndComeBackAfterTheirTimerWhenShot()
+    public void BotsShootTheHostDeadAndComeBackAfterTheirTimerWhenShot()
     {
         using (GameProcess g = Play("Ann", "set BotSizeSlider 1", "set DeathTimeSlider 1"))
         {
@@ -207,7 +207,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J21_DeathCountsDownAndWithoutAutoRespawnTheButtonRespawnsWithFullHealth()
+    public void DeathCountsDownAndWithoutAutoRespawnTheButtonRespawnsWithFullHealth()
     {
         using (GameProcess g = Play("Ann", "set BotSizeSlider 1", "set DeathTimeSlider 1", "click AutoRespawnButton"))
         {
@@ -248,7 +248,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J22_APickupHeals20AndComesBackElsewhereAfterFiveSeconds()
+    public void APickupHeals20AndComesBackElsewhereAfterFiveSeconds()
     {
         using (GameProcess g = Play("Ann", "set BotSizeSlider 1", "set PickupSizeSlider 1"))
         {
@@ -265,7 +265,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J23_LeavingThePlayAreaShowsTheWarningAndComingBackHidesIt()
+    public void LeavingThePlayAreaShowsTheWarningAndComingBackHidesIt()
     {
         using (GameProcess g = Play("Ann"))
         {
@@ -277,7 +277,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J24_MenuKeyTogglesTheGameMenuScoreboardKeyShowsPingsAndDisconnectLeaves()
+    public void MenuKeyTogglesTheGameMenuScoreboardKeyShowsPingsAndDisconnectLeaves()
     {
         using (GameProcess g = Play("Ann"))
         {
@@ -301,7 +301,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J25_ALateJoinerGetsTheGameScoreboardAndNameTagsAndLeavingDropsIt()
+    public void ALateJoinerGetsTheGameScoreboardAndNameTagsAndLeavingDropsIt()
     {
         using (GameProcess ann = GameProcess.Host("Ann"))
         using (GameProcess bob = GameProcess.Joined("Bob"))
@@ -335,7 +335,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J26_EachWaterTileRenderReachesTheReflectionAndWaterBaseOnItsParentOrItself()
+    public void EachWaterTileRenderReachesTheReflectionAndWaterBaseOnItsParentOrItself()
     {
         Engine.paced = false;
         GameObject camera = new GameObject("WaterCamera") { tag = "MainCamera" };

@@ -1,4 +1,4 @@
-// Jobs of hosting, finding, joining and the lobby (J4-J8, J11-J14) through the example, then their rules in-process.
+// Jobs of hosting, finding, joining and the lobby through the example, then their rules in-process.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text.RegularExpressions;
@@ -28,7 +28,7 @@ public class LobbyTests
     }
 
     [Fact]
-    public void J4_CreateServerRegistersTheDefaultNameAndListsTheHostInBold()
+    public void CreateServerRegistersTheDefaultNameAndListsTheHostInBold()
     {
         using GameProcess master = GameProcess.MasterServer(),
             ann = GameProcess.Host("Ann", "type BotSizeSlider/InputField", "type PickupSizeSlider/InputField", "type DeathTimeSlider/InputField"),
@@ -38,7 +38,7 @@ public class LobbyTests
     }
 
     [Fact]
-    public void J5_ServerListShowsRegisteredServersAndStaysEmptyWithout()
+    public void ServerListShowsRegisteredServersAndStaysEmptyWithout()
     {
         using GameProcess master = GameProcess.MasterServer(), bob = GameProcess.Named("Bob");
         bob.Send("click RefreshServersButton", "wait 2.5");
@@ -53,7 +53,7 @@ public class LobbyTests
     }
 
     [Fact]
-    public void J6_ClickingAnEntryJoinsAndBothLobbiesListBoth()
+    public void ClickingAnEntryJoinsAndBothLobbiesListBoth()
     {
         using GameProcess master = GameProcess.MasterServer(), ann = GameProcess.Host("Ann"), bob = GameProcess.Named("Bob");
         Refresh(bob, Entry);
@@ -64,7 +64,7 @@ public class LobbyTests
     }
 
     [Fact]
-    public void J7_TypedIPJoinsAndATakenNameGetsANumber()
+    public void TypedIPJoinsAndATakenNameGetsANumber()
     {
         using GameProcess master = GameProcess.MasterServer(), ann = GameProcess.Host("Ann"), bob = GameProcess.Joined("Bob"), bob2 = GameProcess.Joined("Bob");
         Lists(bob2, "Bob(2)", "Ann", "Bob", "Bob(2)");
@@ -72,7 +72,7 @@ public class LobbyTests
     }
 
     [Fact]
-    public void J8_ConnectionTestShowsTheProbeResultAgainOnRetest()
+    public void ConnectionTestShowsTheProbeResultAgainOnRetest()
     {
         const string result = "TestConnectionText: Public IP address but server not initialized";
         using GameProcess game = GameProcess.Game();
@@ -83,7 +83,7 @@ public class LobbyTests
     }
 
     [Fact]
-    public void J11_KickButtonsOnlyOnTheServerForOthersAndStartOnlyThere()
+    public void KickButtonsOnlyOnTheServerForOthersAndStartOnlyThere()
     {
         using GameProcess master = GameProcess.MasterServer(), ann = GameProcess.Host("Ann"), bob = GameProcess.Joined("Bob");
         string screen = Lists(ann, "Ann", "Ann", "Bob");
@@ -95,7 +95,7 @@ public class LobbyTests
     }
 
     [Fact]
-    public void J12_KickSendsOnlyThatClientBackToTheStartMenu()
+    public void KickSendsOnlyThatClientBackToTheStartMenu()
     {
         using GameProcess master = GameProcess.MasterServer(), ann = GameProcess.Host("Ann"), bob = GameProcess.Joined("Bob"), bob2 = GameProcess.Joined("Bob");
         ann.WaitFor("NameText: Bob(2)");
@@ -106,7 +106,7 @@ public class LobbyTests
     }
 
     [Fact]
-    public void J13_ClientDisconnectLeavesTheListsAndServerDisconnectEndsAll()
+    public void ClientDisconnectLeavesTheListsAndServerDisconnectEndsAll()
     {
         using GameProcess master = GameProcess.MasterServer(), ann = GameProcess.Host("Ann"), bob = GameProcess.Joined("Bob");
         bob.Send("click DisconnectButton");
@@ -122,7 +122,7 @@ public class LobbyTests
     }
 
     [Fact]
-    public void J14_StartTakesEveryoneToTheGameWithTheHostsSettings()
+    public void StartTakesEveryoneToTheGameWithTheHostsSettings()
     {
         using GameProcess master = GameProcess.MasterServer(), bob = GameProcess.Named("Bob"),
             ann = GameProcess.Host("Ann", "set BotSizeSlider 2", "set PickupSizeSlider 3", "set DeathTimeSlider 2", "click AutoRespawnButton");

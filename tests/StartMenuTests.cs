@@ -1,10 +1,10 @@
-// Jobs of the start menu (J1, J2, J3, J9, J10), each run through the example as a user runs it.
+// Jobs of the start menu, each run through the example as a user runs it.
 using Xunit;
 
 public class StartMenuTests
 {
     [Fact]
-    public void J1_ConfirmedNameIsShownAndAnEmptyNameIsPlayer()
+    public void ConfirmedNameIsShownAndAnEmptyNameIsPlayer()
     {
         using (GameProcess game = GameProcess.Game())
         {
@@ -16,7 +16,7 @@ public class StartMenuTests
     }
 
     [Fact]
-    public void J2_EachMenuHidesTheStartMenuAndBackOrCancelReturns()
+    public void EachMenuHidesTheStartMenuAndBackOrCancelReturns()
     {
         using (GameProcess game = GameProcess.Game())
         {
@@ -42,7 +42,7 @@ public class StartMenuTests
     }
 
     [Fact]
-    public void J3_HostSettingsClampTypedNumbersAndFollowSlidersToggleAndDropdowns()
+    public void HostSettingsClampTypedNumbersAndFollowSlidersToggleAndDropdowns()
     {
         using (GameProcess game = GameProcess.Game())
         {
@@ -70,7 +70,7 @@ public class StartMenuTests
     }
 
     [Fact]
-    public void J9_FullscreenResolutionAndVolumeOptions()
+    public void FullscreenResolutionAndVolumeOptions()
     {
         using (GameProcess game = GameProcess.Game())
         {
@@ -92,7 +92,7 @@ public class StartMenuTests
     }
 
     [Fact]
-    public void J10_QuitButtonEndsTheProgram()
+    public void QuitButtonEndsTheProgram()
     {
         using (GameProcess game = GameProcess.Game())
         {
